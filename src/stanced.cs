@@ -413,9 +413,9 @@ namespace ValneRen
             playerVehicle = playerPed.CurrentVehicle;
 
             // Switching directly from one vehicle to another
-            if (previousVehicle != playerVehicle && playerVehicle != null)
+            if (previousVehicle != null && previousVehicle != playerVehicle && playerVehicle != null)
             {
-                // Save stance data of the vehicle we're leaving (if we were in a vehicle)
+                // Save stance data of the vehicle we're leaving (if it still exists)
                 if (previousVehicle != null && previousVehicle.Exists())
                 {
                     int prevVehicleHandle = previousVehicle.Handle;
@@ -1956,6 +1956,7 @@ namespace ValneRen
                                         fallbackEffect = (rand.NextDouble() < 0.5) ? alternateParticleEffect : "mel_carmetal";
                                     }
 
+                                    Function.Call(Hash.USE_PARTICLE_FX_ASSET, "core");
                                     Function.Call<int>(Hash.START_PARTICLE_FX_NON_LOOPED_AT_COORD,
                                         fallbackEffect,
                                         left.X + posOffset.X,
