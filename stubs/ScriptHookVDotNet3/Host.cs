@@ -41,7 +41,7 @@ namespace ScriptHookVDotNet3
             Particles.Clear();
             DrawnText.Clear();
             RequestedParticleAssets.Clear();
-            // The game's common effects asset is always resident; others load after a request.
+            // The game's common effects asset is always resident; others load by the frame after a request.
             LoadedParticleAssets.Clear();
             LoadedParticleAssets.Add("core");
             RectsDrawn = 0;
