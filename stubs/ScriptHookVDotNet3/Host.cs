@@ -100,8 +100,7 @@ namespace ScriptHookVDotNet3
         public static void Main(string[] args)
         {
             // The game folder is the working folder; its scripts folder holds the scripts.
-            string scriptsFolder = args.Length > 0 ? args[0] : "Scripts";
-            foreach (string file in Directory.GetFiles(scriptsFolder, "*.dll"))
+            foreach (string file in Directory.GetFiles("Scripts", "*.dll"))
             {
                 foreach (Type type in Assembly.LoadFrom(file).GetExportedTypes().Where(type => type.IsSubclassOf(typeof(Script)) && !type.IsAbstract))
                 {
@@ -136,8 +135,8 @@ namespace ScriptHookVDotNet3
             {
                 case "enter": Enter(int.Parse(argument)); break;
                 case "exit": Exit(); break;
-                case "down": Key((Keys)Enum.Parse(typeof(Keys), argument, true), true); break;
-                case "up": Key((Keys)Enum.Parse(typeof(Keys), argument, true), false); break;
+                case "down":
+                case "up": Key((Keys)Enum.Parse(typeof(Keys), argument, true), words[0] == "down"); break;
                 case "tick": Tick(argument == null ? 1 : int.Parse(argument)); break;
                 case "speed":
                     Vehicle vehicle = Game.Player.Character.CurrentVehicle ?? throw new InvalidOperationException("not in a vehicle");
