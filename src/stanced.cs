@@ -1301,6 +1301,8 @@ namespace ValneRen
             }
             catch (Exception ex)
             {
+                // A chain that never reached looping is released, so a retry builds a fresh one.
+                if (!isScrapeLooping) StopScrapeLoop();
                 GTA.UI.Screen.ShowSubtitle($"Sound error: {ex.Message}", 1500);
                 Audio.PlaySoundFrontendAndForget("WAYPOINT_SET", "HUD_FRONTEND_DEFAULT_SOUNDSET", true);
             }
@@ -1629,6 +1631,7 @@ namespace ValneRen
                 if (!playerPed.IsInVehicle() || playerVehicle == null || !playerVehicle.Exists() || !playerVehicle.IsAlive || playerVehicle.IsDead)
                 {
                     isScrapingActive = false;
+                    StopScrapeLoop();
                     return;
                 }
 
