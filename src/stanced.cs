@@ -312,8 +312,8 @@ namespace ValneRen
                         alternateParticleEffect = altParticleStr.Trim();
                     }
                 }
-                string maxToggleStr = ReadSetting(fxSection, "MaxParticlesPerTick");
-                if (int.TryParse(maxToggleStr, out int maxPerTick)) { if (maxPerTick < 50) maxPerTick = 50; if (maxPerTick > 1000) maxPerTick = 1000; maxParticlesPerTick = maxPerTick; }
+                string maxPerTickStr = ReadSetting(fxSection, "MaxParticlesPerTick");
+                if (int.TryParse(maxPerTickStr, out int maxPerTick)) { if (maxPerTick < 50) maxPerTick = 50; if (maxPerTick > 1000) maxPerTick = 1000; maxParticlesPerTick = maxPerTick; }
                 string laneCountStr = ReadSetting(fxSection, "ParticleLaneCount");
                 if (int.TryParse(laneCountStr, out int laneCount)) { if (laneCount < 1) laneCount = 1; if (laneCount > 8) laneCount = 8; particleLaneCount = laneCount; }
                 string minSpeedStr = ReadSetting(fxSection, "ScrapeSpeedMinKmh");
@@ -925,24 +925,24 @@ namespace ValneRen
             try
             {
                 string dllPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string fileName = "2WayLift.mp3";
-                string fastFileName = "2WayOri_Raising.mp3";
+                string fastFileName = "2WayLift.mp3";
+                string slowFileName = "2WayOri_Raising.mp3";
                 // The SLOW preset plays the file named with "Ori_Raising" and FAST plays the
-                // "Lift" file. The variable names do not match which preset uses which file.
-                string lowFileName = isSlowPreset ? fastFileName : fileName;
-                string audioPath = Path.Combine(dllPath, "Audio2Way", lowFileName);
+                // "Lift" file.
+                string presetFileName = isSlowPreset ? slowFileName : fastFileName;
+                string audioPath = Path.Combine(dllPath, "Audio2Way", presetFileName);
                 
                 // The file is looked up in this order: next to the script assembly, then under the
                 // working directory, then the relative "scripts" folder. The subtitle reports only
                 // the last path tried.
                 if (!File.Exists(audioPath))
                 {
-                    audioPath = Path.Combine(Environment.CurrentDirectory, "Audio2Way", lowFileName);
+                    audioPath = Path.Combine(Environment.CurrentDirectory, "Audio2Way", presetFileName);
                 }
                 
                 if (!File.Exists(audioPath))
                 {
-                    audioPath = Path.Combine("scripts", "Audio2Way", lowFileName);
+                    audioPath = Path.Combine("scripts", "Audio2Way", presetFileName);
                 }
                 
                 if (!File.Exists(audioPath))
@@ -1027,19 +1027,19 @@ namespace ValneRen
             try
             {
                 string dllPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string fileName = "2wayRelease.mp3";
-                string fastFileName = "2WayOri_Lowering.mp3";
-                string lowFileName = isSlowPreset ? fastFileName : fileName;
-                string audioPath = Path.Combine(dllPath, "Audio2Way", lowFileName);
+                string fastFileName = "2wayRelease.mp3";
+                string slowFileName = "2WayOri_Lowering.mp3";
+                string presetFileName = isSlowPreset ? slowFileName : fastFileName;
+                string audioPath = Path.Combine(dllPath, "Audio2Way", presetFileName);
                 
                 if (!File.Exists(audioPath))
                 {
-                    audioPath = Path.Combine(Environment.CurrentDirectory, "Audio2Way", lowFileName);
+                    audioPath = Path.Combine(Environment.CurrentDirectory, "Audio2Way", presetFileName);
                 }
                 
                 if (!File.Exists(audioPath))
                 {
-                    audioPath = Path.Combine("scripts", "Audio2Way", lowFileName);
+                    audioPath = Path.Combine("scripts", "Audio2Way", presetFileName);
                 }
                 
                 if (!File.Exists(audioPath))
@@ -1731,20 +1731,19 @@ namespace ValneRen
                 if (playerVehicle == null || !playerVehicle.Exists()) return;
                 if (!playerVehicle.IsAlive || playerVehicle.IsDead) return;
 
-                // Despite the name, this is the vehicle's centre position. All markers are offsets
-                // from it along the vehicle's axes.
-                Vector3 leftPos = playerVehicle.Position;
+                // All markers are offsets from the vehicle's centre along the vehicle's axes.
+                Vector3 vehiclePos = playerVehicle.Position;
                 Vector3 vehicleForward = playerVehicle.ForwardVector;
                 Vector3 vehicleRight = playerVehicle.RightVector;
                 Vector3 vehicleUp = playerVehicle.UpVector;
 
-                if (float.IsNaN(leftPos.X) || float.IsNaN(leftPos.Y) || float.IsNaN(leftPos.Z)) return;
+                if (float.IsNaN(vehiclePos.X) || float.IsNaN(vehiclePos.Y) || float.IsNaN(vehiclePos.Z)) return;
 
                 // Skip sparks when the vehicle is not on a road surface
-                if (!IsOnRoadSurface(leftPos)) return;
+                if (!IsOnRoadSurface(vehiclePos)) return;
 
                 // ---- Underbody spark band (wide, multi-marker) ----
-                var leftSparkList = new List<Vector3>();
+                var sparkMarkers = new List<Vector3>();
                 // With defaults, the half-width is 1.1 × 0.25 = 0.275, so the band spans ±0.275
                 // across the car at 1.5 × 0.4 = 0.6 behind centre.
                 float half = sparkBandHalfMultiplier * particleSpreadX; // band half-width based on spreadX
@@ -1759,8 +1758,8 @@ namespace ValneRen
                     // last at +half.
                     float frac = (float)i / (float)(bandSamples - 1); // 0..1
                     float offsetX = ((frac * 2f) - 1f) * half; // -half .. +half
-                    Vector3 pos = leftPos + (vehicleRight * offsetX) - (vehicleForward * backOffset) + (vehicleUp * bandZ);
-                    leftSparkList.Add(pos);
+                    Vector3 pos = vehiclePos + (vehicleRight * offsetX) - (vehicleForward * backOffset) + (vehicleUp * bandZ);
+                    sparkMarkers.Add(pos);
                 }
 
                 // Additional rows behind the band for depth (scaled by speed)
@@ -1777,16 +1776,16 @@ namespace ValneRen
                 // Row spacing and row count grow with speed. For example, at 20 m/s, spacing is
                 // min(1.2, 1.0) = 1.0 and there are 3 + 20 / 8 = 5 rows. Below about 6.7 m/s,
                 // spacing stays at the 0.4 floor.
-                float speedFactor = speedForSpark * 0.06f; // speed affects row spacing
-                if (speedFactor < 0.4f) speedFactor = 0.4f;
-                if (speedFactor > 1.0f) speedFactor = 1.0f;
+                float rowSpacing = speedForSpark * 0.06f; // speed affects row spacing
+                if (rowSpacing < 0.4f) rowSpacing = 0.4f;
+                if (rowSpacing > 1.0f) rowSpacing = 1.0f;
                 // There are always at least 3 rows, and never more than 8.
-                int frontRowsFactor = 3 + (int)(speedForSpark / 8f); // more rows when faster
-                if (frontRowsFactor > 8) frontRowsFactor = 8;
+                int rowCount = 3 + (int)(speedForSpark / 8f); // more rows when faster
+                if (rowCount > 8) rowCount = 8;
 
-                for (int rowIdx = 1; rowIdx <= frontRowsFactor; rowIdx++)
+                for (int rowIdx = 1; rowIdx <= rowCount; rowIdx++)
                 {
-                    float offsetRow = backOffset + (speedFactor * rowIdx);
+                    float offsetRow = backOffset + (rowSpacing * rowIdx);
                     float lane = Math.Min(0.85f * particleSpreadX, half);
                     int lanes = particleLaneCount;
                     if (lanes < 1) lanes = 1;
@@ -1795,18 +1794,18 @@ namespace ValneRen
                     // center marker
                     if (lanes % 2 == 1)
                     {
-                        Vector3 posCenter = leftPos - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
-                        leftSparkList.Add(posCenter);
+                        Vector3 posCenter = vehiclePos - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
+                        sparkMarkers.Add(posCenter);
                     }
 
                     int pairs = lanes / 2;
                     for (int p = 0; p < pairs; p++)
                     {
                         float side = pairs == 0 ? 0f : ((float)(p + 1) / (pairs + 1)) * lane;
-                        Vector3 posL = leftPos + (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
-                        leftSparkList.Add(posL);
-                        Vector3 posR = leftPos - (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
-                        leftSparkList.Add(posR);
+                        Vector3 posL = vehiclePos + (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
+                        sparkMarkers.Add(posL);
+                        Vector3 posR = vehiclePos - (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
+                        sparkMarkers.Add(posR);
                     }
                 }
 
@@ -1843,9 +1842,9 @@ namespace ValneRen
                     // marker takes 50 layers × 2 = 100 spawns, so 250 is reached partway through
                     // the third band marker.
                     int maxParticles = maxParticlesPerTick; // configured via INI (MaxParticlesPerTick)
-                    foreach (Vector3 left in leftSparkList)
+                    foreach (Vector3 marker in sparkMarkers)
                     {
-                        if (float.IsNaN(left.X) || float.IsNaN(left.Y) || float.IsNaN(left.Z)) continue;
+                        if (float.IsNaN(marker.X) || float.IsNaN(marker.Y) || float.IsNaN(marker.Z)) continue;
                         // For each marker, render a set of layers to create a denser sparks band
                         for (int layer = 0; layer < particleLayers && renderedCount < maxParticles; layer++)
                         {
@@ -1864,8 +1863,8 @@ namespace ValneRen
                                 // The ground is probed from 1 m above the marker. If no ground is
                                 // found, the marker's own Z is used.
                                 float groundZ = Function.Call<bool>(Hash.GET_GROUND_Z_FOR_3D_COORD,
-                                    left.X + posOffset.X, left.Y + posOffset.Y, left.Z + 1.0f,
-                                    groundZOut, false) ? groundZOut.GetResult<float>() : left.Z;
+                                    marker.X + posOffset.X, marker.Y + posOffset.Y, marker.Z + 1.0f,
+                                    groundZOut, false) ? groundZOut.GetResult<float>() : marker.Z;
                                 // Keep particles touching/near ground, below the model's bottom
                                 float renderZ = Math.Min(groundZ + verticalVariance, baseRenderZ - 0.02f);
 
@@ -1885,8 +1884,8 @@ namespace ValneRen
 
                                 int started = Function.Call<int>(Hash.START_PARTICLE_FX_NON_LOOPED_AT_COORD,
                                     useAlternate ? alternateParticleEffect : particleEffect,
-                                    left.X + posOffset.X,
-                                    left.Y + posOffset.Y,
+                                    marker.X + posOffset.X,
+                                    marker.Y + posOffset.Y,
                                     renderZ,
                                     particleRotation.X,
                                     particleRotation.Y,
@@ -1904,8 +1903,8 @@ namespace ValneRen
                                     // fallback to another known spark effect
                                     Function.Call<int>(Hash.START_PARTICLE_FX_NON_LOOPED_AT_COORD,
                                         "mel_carmetal",
-                                        left.X + posOffset.X,
-                                        left.Y + posOffset.Y,
+                                        marker.X + posOffset.X,
+                                        marker.Y + posOffset.Y,
                                         renderZ,
                                         particleRotation.X,
                                         particleRotation.Y,
@@ -1928,9 +1927,9 @@ namespace ValneRen
                         Function.Call(Hash.USE_PARTICLE_FX_ASSET, "core");
                         int renderedCount = 0;
                         int maxParticles = maxParticlesPerTick;
-                        foreach (Vector3 left in leftSparkList)
+                        foreach (Vector3 marker in sparkMarkers)
                         {
-                            if (float.IsNaN(left.X) || float.IsNaN(left.Y) || float.IsNaN(left.Z)) continue;
+                            if (float.IsNaN(marker.X) || float.IsNaN(marker.Y) || float.IsNaN(marker.Z)) continue;
                             for (int layer = 0; layer < particleLayers && renderedCount < maxParticles; layer++)
                             {
                                 int currentLayerSamples = particlesPerLayer;
@@ -1945,8 +1944,8 @@ namespace ValneRen
                                     float verticalVariance = (float)rand.NextDouble() * sparkOffsetZMax;
                                     OutputArgument groundZOut = new OutputArgument();
                                     float groundZ = Function.Call<bool>(Hash.GET_GROUND_Z_FOR_3D_COORD,
-                                        left.X + posOffset.X, left.Y + posOffset.Y, left.Z + 1.0f,
-                                        groundZOut, false) ? groundZOut.GetResult<float>() : left.Z;
+                                        marker.X + posOffset.X, marker.Y + posOffset.Y, marker.Z + 1.0f,
+                                        groundZOut, false) ? groundZOut.GetResult<float>() : marker.Z;
                                     float renderZ = Math.Min(groundZ + verticalVariance, baseRenderZ - 0.02f);
 
                                     string fallbackEffect = "mel_carmetal";
@@ -1962,8 +1961,8 @@ namespace ValneRen
                                     Function.Call(Hash.USE_PARTICLE_FX_ASSET, "core");
                                     Function.Call<int>(Hash.START_PARTICLE_FX_NON_LOOPED_AT_COORD,
                                         fallbackEffect,
-                                        left.X + posOffset.X,
-                                        left.Y + posOffset.Y,
+                                        marker.X + posOffset.X,
+                                        marker.Y + posOffset.Y,
                                         renderZ,
                                         particleRotation.X,
                                         particleRotation.Y,
