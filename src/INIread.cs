@@ -9,7 +9,7 @@ namespace ValneRen
         /// The value of key in [section] of the INI file at path, or an empty string when the file,
         /// the section or the key is absent. Section and key names are case-blind.
         /// </summary>
-        public static string ReadIniValue(ref string path, ref string section, ref string key)
+        public static string ReadIniValue(string path, string section, string key)
         {
             if (!File.Exists(path)) return string.Empty;
             bool inSection = false;

@@ -199,8 +199,7 @@ namespace ValneRen
             {
                 string ReadSetting(string section, string key)
                 {
-                    string path = INI_PATH;
-                    return INIread.ReadIniValue(ref path, ref section, ref key);
+                    return INIread.ReadIniValue(INI_PATH, section, key);
                 }
 
                 var settings = My.MySettingsProperty.Settings;
@@ -327,13 +326,12 @@ namespace ValneRen
                 if (float.TryParse(soundVolumeStr, out float soundVol)) { if (soundVol < 0) soundVol = 0; if (soundVol > 1.0f) soundVol = 1.0f; soundVolume = soundVol; }
 
                 // Load preset valve settings (slow factor, raise/lower steps)
-                string presetSection = INI_SECTION;
-                string presetSlowFactorStr = ReadSetting(presetSection, "PresetSlowFactor");
+                string presetSlowFactorStr = ReadSetting(INI_SECTION, "PresetSlowFactor");
                 // The factor is clamped to 0.05..1. It is used only through GetSlowStep, where the
                 // default gives 0.0208 × 0.25 = 0.0052.
                 if (float.TryParse(presetSlowFactorStr, out float presetSlowFactor)) { if (presetSlowFactor < 0.05f) presetSlowFactor = 0.05f; if (presetSlowFactor > 1.0f) presetSlowFactor = 1.0f; this.presetSlowFactor = presetSlowFactor; }
-                string presetRaiseStepStr = ReadSetting(presetSection, "SLOW_RAISE_STEP");
-                string presetLowerStepStr = ReadSetting(presetSection, "SLOW_LOWER_STEP");
+                string presetRaiseStepStr = ReadSetting(INI_SECTION, "SLOW_RAISE_STEP");
+                string presetLowerStepStr = ReadSetting(INI_SECTION, "SLOW_LOWER_STEP");
                 // The slow raise step is never allowed below the built-in 0.005. The slow lower
                 // step may go down to 0.0005, which would need 340 ticks for a full drop.
                 if (float.TryParse(presetRaiseStepStr, out float raiseStep)) { if (raiseStep < SLOW_RAISE_STEP) raiseStep = SLOW_RAISE_STEP; if (raiseStep > 0.3f) raiseStep = 0.3f; this.slowRaiseStepConfig = raiseStep; }
@@ -418,10 +416,9 @@ namespace ValneRen
                 // Save stance data of the vehicle we're leaving (if it still exists)
                 if (previousVehicle != null && previousVehicle.Exists())
                 {
-                    int prevVehicleHandle = previousVehicle.Handle;
                     // Saved per handle before the fields are reset below. Writing it afterwards
                     // would store 0.00 for the vehicle being left.
-                    vehicleStanceMemory[prevVehicleHandle] = new VehicleStanceData(stanceLevel, frontStanceLevel, rearStanceLevel);
+                    vehicleStanceMemory[previousVehicle.Handle] = new VehicleStanceData(stanceLevel, frontStanceLevel, rearStanceLevel);
                 }
                 
                 // New vehicle: discard any saved stance and force default height (overall/front/rear at 0.00)
@@ -485,9 +482,8 @@ namespace ValneRen
                 // EXITING a vehicle (e.g., jacking)
                 if (previousVehicle.Exists())
                 {
-                    int prevVehicleHandle = previousVehicle.Handle;
                     // Save stance before exiting
-                    vehicleStanceMemory[prevVehicleHandle] = new VehicleStanceData(stanceLevel, frontStanceLevel, rearStanceLevel);
+                    vehicleStanceMemory[previousVehicle.Handle] = new VehicleStanceData(stanceLevel, frontStanceLevel, rearStanceLevel);
                     
                     // Wait 150ms (allow jacked animation to complete)
                     Script.Wait(150);
@@ -797,8 +793,7 @@ namespace ValneRen
 
             // In FAST mode, lowering from 0.00 takes 9 ticks to reach -0.17. In SLOW mode with the
             // default 0.0008 step, it takes 0.17 / 0.0008 = 213 ticks.
-            float next = stanceLevel - GetLowerStep();
-            stanceLevel = Math.Max(next, MIN_STANCE);
+            stanceLevel = Math.Max(stanceLevel - GetLowerStep(), MIN_STANCE);
             // Keep front and rear in sync with the overall level
             frontStanceLevel = stanceLevel;
             rearStanceLevel = stanceLevel;
@@ -853,10 +848,9 @@ namespace ValneRen
             // Prevent sound spam when already at minimum
             if (frontStanceLevel <= MIN_STANCE) return;
 
-            float next = frontStanceLevel - GetLowerStep();
             // MIN_STANCE is the floor. It is also the level at which CheckAndHandleScrapingEffects
             // considers this axis slammed.
-            frontStanceLevel = Math.Max(next, MIN_STANCE);
+            frontStanceLevel = Math.Max(frontStanceLevel - GetLowerStep(), MIN_STANCE);
             
             PlayLowerSound(playSound);
             
@@ -906,8 +900,7 @@ namespace ValneRen
             // Prevent sound spam when already at minimum
             if (rearStanceLevel <= MIN_STANCE) return;
 
-            float next = rearStanceLevel - GetLowerStep();
-            rearStanceLevel = Math.Max(next, MIN_STANCE);
+            rearStanceLevel = Math.Max(rearStanceLevel - GetLowerStep(), MIN_STANCE);
             
             PlayLowerSound(playSound);
             
@@ -1398,7 +1391,7 @@ namespace ValneRen
         {
             // For example, 50% at width 16 gives 8 filled and 8 empty cells. Clamping keeps the
             // counts valid for new string().
-            int filled = (int)Math.Round((double)(percentage / 100.0f * width));
+            int filled = (int)Math.Round(percentage / 100.0f * width);
             if (filled < 0) filled = 0;
             if (filled > width) filled = width;
             char filledChar = '█';
@@ -1747,7 +1740,6 @@ namespace ValneRen
                 // With defaults, the half-width is 1.1 × 0.25 = 0.275, so the band spans ±0.275
                 // across the car at 1.5 × 0.4 = 0.6 behind centre.
                 float half = sparkBandHalfMultiplier * particleSpreadX; // band half-width based on spreadX
-                float bandZ = sparkBandZ; // small vertical offset for active spark band height
                 float backOffset = sparkBackMultiplier * particleSpreadY; // Longer band running forward/backward under vehicle
 
                 // Distribute band markers across lateral axis
@@ -1756,9 +1748,9 @@ namespace ValneRen
                 {
                     // With 9 samples, frac steps by 0.125. The first marker is at -half and the
                     // last at +half.
-                    float frac = (float)i / (float)(bandSamples - 1); // 0..1
+                    float frac = (float)i / (bandSamples - 1); // 0..1
                     float offsetX = ((frac * 2f) - 1f) * half; // -half .. +half
-                    Vector3 pos = vehiclePos + (vehicleRight * offsetX) - (vehicleForward * backOffset) + (vehicleUp * bandZ);
+                    Vector3 pos = vehiclePos + (vehicleRight * offsetX) - (vehicleForward * backOffset) + (vehicleUp * sparkBandZ);
                     sparkMarkers.Add(pos);
                 }
 
@@ -1794,7 +1786,7 @@ namespace ValneRen
                     // center marker
                     if (lanes % 2 == 1)
                     {
-                        Vector3 posCenter = vehiclePos - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
+                        Vector3 posCenter = vehiclePos - (vehicleForward * offsetRow) + (vehicleUp * (sparkBandZ + 0.03f));
                         sparkMarkers.Add(posCenter);
                     }
 
@@ -1802,9 +1794,9 @@ namespace ValneRen
                     for (int p = 0; p < pairs; p++)
                     {
                         float side = pairs == 0 ? 0f : ((float)(p + 1) / (pairs + 1)) * lane;
-                        Vector3 posL = vehiclePos + (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
+                        Vector3 posL = vehiclePos + (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (sparkBandZ + 0.03f));
                         sparkMarkers.Add(posL);
-                        Vector3 posR = vehiclePos - (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (bandZ + 0.03f));
+                        Vector3 posR = vehiclePos - (vehicleRight * side) - (vehicleForward * offsetRow) + (vehicleUp * (sparkBandZ + 0.03f));
                         sparkMarkers.Add(posR);
                     }
                 }
@@ -1817,7 +1809,6 @@ namespace ValneRen
                 // Converts the model's lowest local Z into world Z. Sparks are capped below this
                 // height so they stay under the body.
                 float minZ = playerVehicle.GetOffsetPosition(new Vector3(0, 0, modelMin.Z)).Z;
-                float baseRenderZ = minZ;
 
                 // Spark variety rand
                 Random rand = new Random();
@@ -1841,18 +1832,16 @@ namespace ValneRen
                     // The cap counts every spawn attempt across all markers. With defaults, each
                     // marker takes 50 layers × 2 = 100 spawns, so 250 is reached partway through
                     // the third band marker.
-                    int maxParticles = maxParticlesPerTick; // configured via INI (MaxParticlesPerTick)
                     foreach (Vector3 marker in sparkMarkers)
                     {
                         if (float.IsNaN(marker.X) || float.IsNaN(marker.Y) || float.IsNaN(marker.Z)) continue;
                         // For each marker, render a set of layers to create a denser sparks band
-                        for (int layer = 0; layer < particleLayers && renderedCount < maxParticles; layer++)
+                        for (int layer = 0; layer < particleLayers && renderedCount < maxParticlesPerTick; layer++)
                         {
-                            int currentLayerSamples = particlesPerLayer;
                             // The scale grows from 2.5 at layer 0 toward 5.0. For example, layer
                             // 25 of 50 gives 3.75.
-                            float baseStreamScale = 2.5f + ((float)layer / (float)particleLayers) * 2.5f; // Much larger top layer
-                            for (int sample = 0; sample < currentLayerSamples && renderedCount < maxParticles; sample++)
+                            float baseStreamScale = 2.5f + ((float)layer / particleLayers) * 2.5f; // Much larger top layer
+                            for (int sample = 0; sample < particlesPerLayer && renderedCount < maxParticlesPerTick; sample++)
                             {
                                 // Tighten the spark width to stay underbody (use configured spark lateral multiplier)
                                 float lateralOffset = ((float)rand.NextDouble() - 0.5f) * (0.6f * sparkOffsetXMultiplier * particleSpreadX);
@@ -1866,7 +1855,7 @@ namespace ValneRen
                                     marker.X + posOffset.X, marker.Y + posOffset.Y, marker.Z + 1.0f,
                                     groundZOut, false) ? groundZOut.GetResult<float>() : marker.Z;
                                 // Keep particles touching/near ground, below the model's bottom
-                                float renderZ = Math.Min(groundZ + verticalVariance, baseRenderZ - 0.02f);
+                                float renderZ = Math.Min(groundZ + verticalVariance, minZ - 0.02f);
 
                                 // Each spawn picks the alternate effect with probability 0.5, but
                                 // only if its dictionary loaded. USE_PARTICLE_FX_ASSET is set
@@ -1926,15 +1915,13 @@ namespace ValneRen
                     {
                         Function.Call(Hash.USE_PARTICLE_FX_ASSET, "core");
                         int renderedCount = 0;
-                        int maxParticles = maxParticlesPerTick;
                         foreach (Vector3 marker in sparkMarkers)
                         {
                             if (float.IsNaN(marker.X) || float.IsNaN(marker.Y) || float.IsNaN(marker.Z)) continue;
-                            for (int layer = 0; layer < particleLayers && renderedCount < maxParticles; layer++)
+                            for (int layer = 0; layer < particleLayers && renderedCount < maxParticlesPerTick; layer++)
                             {
-                                int currentLayerSamples = particlesPerLayer;
-                                float baseStreamScale = 2.5f + ((float)layer / (float)particleLayers) * 2.5f; // Much larger top layer
-                                for (int sample = 0; sample < currentLayerSamples && renderedCount < maxParticles; sample++)
+                                float baseStreamScale = 2.5f + ((float)layer / particleLayers) * 2.5f; // Much larger top layer
+                                for (int sample = 0; sample < particlesPerLayer && renderedCount < maxParticlesPerTick; sample++)
                                 {
                                     // This fallback path uses the full sparkOffsetXMultiplier
                                     // width, without the 0.6 factor applied in the main path.
@@ -1946,7 +1933,7 @@ namespace ValneRen
                                     float groundZ = Function.Call<bool>(Hash.GET_GROUND_Z_FOR_3D_COORD,
                                         marker.X + posOffset.X, marker.Y + posOffset.Y, marker.Z + 1.0f,
                                         groundZOut, false) ? groundZOut.GetResult<float>() : marker.Z;
-                                    float renderZ = Math.Min(groundZ + verticalVariance, baseRenderZ - 0.02f);
+                                    float renderZ = Math.Min(groundZ + verticalVariance, minZ - 0.02f);
 
                                     string fallbackEffect = "mel_carmetal";
                                     // The configured alternate effect is mixed in only when its
@@ -2010,8 +1997,7 @@ namespace ValneRen
                     if (surfaceMaterial == surface) return true;
                 }
                 // Fallback: native road check
-                bool nativeOnRoad = Function.Call<bool>(Hash.IS_POINT_ON_ROAD, position.X, position.Y, position.Z, playerVehicle.Handle);
-                return nativeOnRoad;
+                return Function.Call<bool>(Hash.IS_POINT_ON_ROAD, position.X, position.Y, position.Z, playerVehicle.Handle);
             }
             catch
             {

@@ -118,11 +118,10 @@ namespace ValneRen.Tests
         public void IniValuesAreFoundInTheirOwnSectionOnly()
         {
             File.WriteAllText("settings.ini", "[OPTIONS]\n Increase = F5 \n[HUD]\nIncrease=F7\n");
-            string Read(string path, string section, string key) => INIread.ReadIniValue(ref path, ref section, ref key);
-            Assert.Equal("F5", Read("settings.ini", "options", "INCREASE"));
-            Assert.Equal("F7", Read("settings.ini", "HUD", "Increase"));
-            Assert.Equal("", Read("settings.ini", "OPTIONS", "Decrease"));
-            Assert.Equal("", Read("missing.ini", "OPTIONS", "Increase"));
+            Assert.Equal("F5", INIread.ReadIniValue("settings.ini", "options", "INCREASE"));
+            Assert.Equal("F7", INIread.ReadIniValue("settings.ini", "HUD", "Increase"));
+            Assert.Equal("", INIread.ReadIniValue("settings.ini", "OPTIONS", "Decrease"));
+            Assert.Equal("", INIread.ReadIniValue("missing.ini", "OPTIONS", "Increase"));
         }
 
         [Fact]
