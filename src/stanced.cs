@@ -20,7 +20,7 @@ namespace ValneRen
         private const float SLOW_RAISE_STEP = 0.005f;     // Default slow raising step - configurable
         private const float MIN_STANCE = -0.17f;         // Minimum (-17%)
         private const float MAX_STANCE = 0.0f;           // Maximum (default height)
-        private const float ADJUSTMENT_STEP = 0.0208f;   // Default compatibility step (kept = FAST_STEP)
+        private const float ADJUSTMENT_STEP = FAST_STEP; // Default compatibility step
         
         // Valve preset system
         private bool isSlowPreset = false;                    // false = FAST (default), true = SLOW
@@ -34,7 +34,7 @@ namespace ValneRen
         private const int APPLY_ON_ENTER_TICKS_DEFAULT = 60;
 
         // Scraping threshold
-        private const float SCRAPING_STANCE_THRESHOLD = -0.17f;
+        private const float SCRAPING_STANCE_THRESHOLD = MIN_STANCE;
 
         // Key-pressed tracking fields to avoid re-triggering per tick
         private bool isIncreaseKeyPressed = false;
@@ -430,9 +430,9 @@ namespace ValneRen
                     }
                     catch { }
                     
-                    stanceLevel = 0.0f;
-                    frontStanceLevel = 0.0f;
-                    rearStanceLevel = 0.0f;
+                    stanceLevel = MAX_STANCE;
+                    frontStanceLevel = MAX_STANCE;
+                    rearStanceLevel = MAX_STANCE;
                     
                     // Apply forces to new vehicle without recursive state calls
                     ApplyStanceToVehicle();
@@ -461,9 +461,9 @@ namespace ValneRen
                 else
                 {
                     // No saved stance: use normal height (overall/front/rear at 0.00)
-                    stanceLevel = 0.0f;
-                    frontStanceLevel = 0.0f;
-                    rearStanceLevel = 0.0f;
+                    stanceLevel = MAX_STANCE;
+                    frontStanceLevel = MAX_STANCE;
+                    rearStanceLevel = MAX_STANCE;
                 }
                 
                 // Only applies forces if suspension is ON
@@ -563,7 +563,7 @@ namespace ValneRen
                 playerVehicle.ApplyForce(new GTA.Math.Vector3(0.0f, 0.0f, stanceLevel), new GTA.Math.Vector3(), ForceType.MaxForceRot2);
             }
 
-            // Legacy keep-applied window – maintained for safety
+            // Keep-applied window
             if (applyOnEnterTicks > 0)
             {
                 ApplyStanceToVehicle();
@@ -571,7 +571,7 @@ namespace ValneRen
             }
         }
 
-        // Enhanced key handling with both fast and precise control
+        // Key handling with both fast and precise control
         public void OnKeyDown(object sender, KeyEventArgs e)
         {
             var settings = My.MySettingsProperty.Settings;
@@ -759,7 +759,7 @@ namespace ValneRen
             }
             
             // Prevent sound spam when already at maximum
-            if (stanceLevel >= 0) return;
+            if (stanceLevel >= MAX_STANCE) return;
 
             // One tick of the overall raise. In FAST mode, going from -0.17 back to 0.00 takes
             // 0.17 / 0.0208 = 8.2 steps, so 9 ticks, with the last one clamped to MAX_STANCE.
@@ -819,7 +819,7 @@ namespace ValneRen
             }
             
             // Prevent sound spam when already at maximum
-            if (frontStanceLevel >= 0) return;
+            if (frontStanceLevel >= MAX_STANCE) return;
 
             // Only the front changes here, so stanceLevel keeps its value and the vehicle switches
             // to per-axis forces.
@@ -873,7 +873,7 @@ namespace ValneRen
             }
             
             // Prevent sound spam when already at maximum
-            if (rearStanceLevel >= 0) return;
+            if (rearStanceLevel >= MAX_STANCE) return;
 
             rearStanceLevel = Math.Min(rearStanceLevel + GetRaiseStep(), MAX_STANCE);
             
