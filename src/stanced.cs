@@ -920,8 +920,6 @@ namespace ValneRen
                 string dllPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 string fastFileName = "2WayLift.mp3";
                 string slowFileName = "2WayOri_Raising.mp3";
-                // The SLOW preset plays the file named with "Ori_Raising" and FAST plays the
-                // "Lift" file.
                 string presetFileName = isSlowPreset ? slowFileName : fastFileName;
                 string audioPath = Path.Combine(dllPath, "Audio2Way", presetFileName);
                 
